@@ -83,9 +83,9 @@ namespace UdonBoardMaker
                     }
                 }
 
-                // The output keeps the source pixel format; an indexed format here would make
-                // Graphics.FromImage throw, unlike OverlapImage which converts it.
-                using (System.Drawing.Bitmap tmpImage = new System.Drawing.Bitmap(width, height, bitmap.PixelFormat))
+                // The output keeps the source pixel format, but palette formats are promoted as in
+                // OverlapImage.
+                using (System.Drawing.Bitmap tmpImage = new System.Drawing.Bitmap(width, height, GetDrawablePixelFormat(bitmap.PixelFormat)))
                 {
                     tmpImage.SetResolution(96f, 96f);
                     using (System.Drawing.Graphics grp = System.Drawing.Graphics.FromImage(tmpImage))
@@ -122,9 +122,9 @@ namespace UdonBoardMaker
                 {
                     bitmapPaste.SetResolution(96f, 96f);
 
-                    // Without fill, the pasted picture is stretched over the whole base image, and
+                    // With fill, the pasted picture is stretched over the whole base image, and
                     // the base's size always sets the output size.
-                    System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bitmapPaste.Width, bitmapPaste.Height);
+                    System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bitmapBase.Width, bitmapBase.Height);
                     if (background == null)
                     {
                         if (((bitmapBase.PixelFormat & System.Drawing.Imaging.PixelFormat.Alpha) == System.Drawing.Imaging.PixelFormat.Alpha)
@@ -170,13 +170,7 @@ namespace UdonBoardMaker
                         }
                     }
 
-                    System.Drawing.Imaging.PixelFormat pixelFormat = bitmapBase.PixelFormat;
-                    // Graphics cannot draw onto an indexed bitmap, so palette images are promoted
-                    // to 32bpp ARGB first.
-                    if((pixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) == System.Drawing.Imaging.PixelFormat.Indexed)
-                    {
-                        pixelFormat = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
-                    }
+                    System.Drawing.Imaging.PixelFormat pixelFormat = GetDrawablePixelFormat(bitmapBase.PixelFormat);
 
                     using (System.Drawing.Bitmap tmpImage = new System.Drawing.Bitmap(bitmapBase.Width, bitmapBase.Height, pixelFormat))
                     {
@@ -200,6 +194,19 @@ namespace UdonBoardMaker
             return retSt;
         }
 
+        /// <summary>
+        /// Graphicsで描画できるピクセルフォーマットを返す
+        /// </summary>
+        private static System.Drawing.Imaging.PixelFormat GetDrawablePixelFormat(System.Drawing.Imaging.PixelFormat pixelFormat)
+        {
+            // Graphics cannot draw onto an indexed bitmap, so palette images are promoted
+            // to 32bpp ARGB first.
+            if((pixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) == System.Drawing.Imaging.PixelFormat.Indexed)
+            {
+                pixelFormat = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+            }
+            return pixelFormat;
+        }
 
         /// <summary>
         /// クリップボードデータから画像を取得する

@@ -68,7 +68,13 @@ namespace UdonBoardMaker
 		/// </summary>
 		private void UpdateTemplateList()
 		{
-			((App)App.Current).UpdateTemplateFiles();
+			// 「更新中...」を描画させてから更新する
+			bdrUpdating.Visibility = Visibility.Visible;
+			Dispatcher.BeginInvoke(new Action(() =>
+			{
+				((App)App.Current).UpdateTemplateFiles();
+				bdrUpdating.Visibility = Visibility.Collapsed;
+			}), System.Windows.Threading.DispatcherPriority.Background);
 		}
 
 		private void chkIsShowWindowOnStartUp_IsCheckedChanged(object sender, RoutedEventArgs e)

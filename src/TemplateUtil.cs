@@ -336,9 +336,7 @@ namespace UdonBoardMaker
                 Directory.CreateDirectory(app.TemporaryPath);
             }
 
-            // The lowercase hh is a 12-hour clock, so morning and afternoon times can give the
-            // same name; File.Copy then throws because it does not overwrite.
-            string tmpFileName = DateTime.Now.ToString("yyyyMMddhhmmssffff") + ".zip";
+            string tmpFileName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".zip";
             string targetTmpFilePath = Path.Combine(app.TemporaryPath, tmpFileName);
 
             // 作業用ファイルを作る
@@ -477,9 +475,10 @@ namespace UdonBoardMaker
                 // 不要になったファイルを除去
                 foreach (ZipArchiveEntry zn in za.Entries.ToArray())
                 {
-                    // Compared by name without extension and case-sensitively against identifiers
-                    // from data.xml; entries in subfolders with a matching name are also removed.
-                    if (removeFileNames.IndexOf(Path.GetFileNameWithoutExtension(zn.Name)) >= 0)
+                    // Compared by name without extension and case-insensitively, as the lookup does,
+                    // against identifiers from data.xml; entries in subfolders with a matching name
+                    // are also removed.
+                    if (removeFileNames.FindIndex(n => n.ToLower() == Path.GetFileNameWithoutExtension(zn.Name).ToLower()) >= 0)
                     {
                         zn.Delete();
                     }
@@ -492,7 +491,7 @@ namespace UdonBoardMaker
                 Directory.CreateDirectory(app.OutputDirPath);
             }
             // Example: a second board in the same minute gets the suffix " (2)", the next " (3)".
-            string outFileName = "xml_ImageBoard_" + DateTime.Now.ToString("yyyy-MM-dd_hhmm");
+            string outFileName = "xml_ImageBoard_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm");
             string counter = string.Empty;
             int c = 2;
             while (true)

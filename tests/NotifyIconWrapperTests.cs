@@ -1,0 +1,15 @@
+using Xunit;
+
+namespace UdonBoardMaker.Tests
+{
+    public class NotifyIconWrapperTests
+    {
+        [Fact]
+        public void TrayIconIsBuiltWithItsIcon()
+        {
+            using (new NotifyIconWrapper())
+            {
+            }
+        }
+    }
+}
