@@ -234,7 +234,10 @@ namespace UdonBoardMaker
             base.OnExit(e);
 
             // 各種設定を保存する
-            Setting.SaveSetting(this.setting, this.SettingFilePath);
+            if (!Setting.SaveSetting(this.setting, this.SettingFilePath))
+            {
+                MessageBox.Show("設定の保存に失敗しました。", CommonDefine.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
 
             if (notifyIcon != null)
             {

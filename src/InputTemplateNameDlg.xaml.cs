@@ -56,11 +56,18 @@ namespace UdonBoardMaker
 		}
 
 		/// <summary>
-		/// The character check runs before the duplicate check; if either fails, the dialog stays
-		/// open with DialogResult unset.
+		/// The empty and character checks run before the duplicate check; if any fails, the dialog
+		/// stays open with DialogResult unset.
 		/// </summary>
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
+			//空の名前でないかチェック
+			if (string.IsNullOrEmpty(tbTemplateName.Text))
+			{
+				MessageBox.Show("テンプレート名を入力してください。", CommonDefine.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
+				return;
+			}
+
 			//禁則文字を含んでいないかチェック
 			if (tbTemplateName.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
 			{

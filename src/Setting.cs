@@ -70,10 +70,10 @@ namespace UdonBoardMaker
         /// </summary>
         /// <param name="setting">書き込みを行う設定情報</param>
         /// <param name="filePath">設定ファイルの保存先</param>
-        public static void SaveSetting(Setting setting, string filePath)
+        /// <returns>true: 保存できた false: 保存に失敗した</returns>
+        public static bool SaveSetting(Setting setting, string filePath)
         {
-            // Write failures are swallowed; settings changed in this session are then lost without
-            // notice.
+            // Write failures are reported by the result, so the caller can tell the user.
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Setting));
@@ -82,7 +82,8 @@ namespace UdonBoardMaker
                     serializer.Serialize(sw, setting);
                 }
             }
-            catch(Exception) { }
+            catch(Exception) { return false; }
+            return true;
         }
     }
 }

@@ -290,8 +290,10 @@ namespace UdonBoardMaker
             {
                 if (Clipboard.ContainsImage())
                 {
-                    Stream st = ImageUtil.GetClipboardImage();
-                    outFilePath = MakeImageBoard_Image(tfi, st);
+                    using (Stream st = ImageUtil.GetClipboardImage())
+                    {
+                        outFilePath = MakeImageBoard_Image(tfi, st);
+                    }
                 }
                 else
                 {
