@@ -41,7 +41,7 @@ namespace UdonBoardMaker
         /// <summary>
         /// プレビュー画像（画像がなければnull）
         /// </summary>
-        public ImageSource PrevireImage { get; set; }
+        public ImageSource PreviewImage { get; set; }
 
     }
 }

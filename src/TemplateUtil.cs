@@ -41,7 +41,7 @@ namespace UdonBoardMaker
                 tfi.Type = GetTemplateType(tfi.FilePath);
                 tfi.TargetImageFileName = GetTemplateImageFileName(tfi);
                 tfi.IsExistImage = tfi.TargetImageFileName != null;
-                tfi.PrevireImage = GetTemplatePreviewImage(tfi);
+                tfi.PreviewImage = GetTemplatePreviewImage(tfi);
 
                 // Add throws on a duplicate key, for example a.zip and a.ZIP in the same folder.
                 retTemplateInfs.Add(tfi.FileName, tfi);
@@ -89,12 +89,12 @@ namespace UdonBoardMaker
                         &&(orgTfi.TargetImageFileName == tfi.TargetImageFileName)
                         &&(orgTfi.IsExistImage == tfi.IsExistImage) )
                     {
-                        tfi.PrevireImage = orgTfi.PrevireImage;
+                        tfi.PreviewImage = orgTfi.PreviewImage;
                     }
                 }
-                if(tfi.PrevireImage == null)
+                if(tfi.PreviewImage == null)
                 {
-                    tfi.PrevireImage = GetTemplatePreviewImage(tfi);
+                    tfi.PreviewImage = GetTemplatePreviewImage(tfi);
                 }
 
                 retTemplateInfs.Add(tfi.FileName, tfi);
