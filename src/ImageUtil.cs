@@ -52,11 +52,11 @@ namespace UdonBoardMaker
                 {
                     // Decimal keeps the ratio exact. Example: 400x200 into 100x100 gives ratioW
                     // 0.25 and ratioH 0.5, so ratio 0.25 and the result is 100x50.
-                    decimal ratioW = (decimal)width / (decimal)bitmap.Width;
-                    decimal ratioH = (decimal)height / (decimal)bitmap.Height;
+                    decimal ratioW = (decimal)width / bitmap.Width;
+                    decimal ratioH = (decimal)height / bitmap.Height;
                     decimal ratio = Math.Min(ratioW, ratioH);
 
-                    rect.Width = (int)((decimal)bitmap.Width * ratio);
+                    rect.Width = (int)(bitmap.Width * ratio);
                     // The clamp guards against the scaled size overshooting the target by
                     // rounding.
                     if(rect.Width > width)
@@ -68,10 +68,10 @@ namespace UdonBoardMaker
                     {
                         // Centres the picture horizontally; in the 100x50 example this does not
                         // apply, but the vertical step gives Y = (100 - 50) / 2 = 25.
-                        rect.X = (int)((decimal)(width - rect.Width) / 2);
+                        rect.X = (width - rect.Width) / 2;
                     }
 
-                    rect.Height = (int)((decimal)bitmap.Height * ratio);
+                    rect.Height = (int)(bitmap.Height * ratio);
                     if(rect.Height > height)
                     {
                         rect.Height = height;
@@ -79,7 +79,7 @@ namespace UdonBoardMaker
 
                     if(height != rect.Height)
                     {
-                        rect.Y = (int)((decimal)(height - rect.Height) / 2);
+                        rect.Y = (height - rect.Height) / 2;
                     }
                 }
 
@@ -143,11 +143,11 @@ namespace UdonBoardMaker
                         // Same fit-inside scaling as TransformImage, but the target box is the
                         // base image. Example: a 300x100 paste on a 200x200 base has ratio 2/3 and
                         // gives 200x66 at Y 67.
-                        decimal ratioW = (decimal)bitmapBase.Width / (decimal)bitmapPaste.Width;
-                        decimal ratioH = (decimal)bitmapBase.Height / (decimal)bitmapPaste.Height;
+                        decimal ratioW = (decimal)bitmapBase.Width / bitmapPaste.Width;
+                        decimal ratioH = (decimal)bitmapBase.Height / bitmapPaste.Height;
                         decimal ratio = Math.Min(ratioW, ratioH);
 
-                        rect.Width = (int)((decimal)bitmapPaste.Width * ratio);
+                        rect.Width = (int)(bitmapPaste.Width * ratio);
                         if (rect.Width > bitmapBase.Width)
                         {
                             rect.Width = bitmapBase.Width;
@@ -155,10 +155,10 @@ namespace UdonBoardMaker
 
                         if (bitmapBase.Width != rect.Width)
                         {
-                            rect.X = (int)((decimal)(bitmapBase.Width - rect.Width) / 2);
+                            rect.X = (bitmapBase.Width - rect.Width) / 2;
                         }
 
-                        rect.Height = (int)((decimal)bitmapPaste.Height * ratio);
+                        rect.Height = (int)(bitmapPaste.Height * ratio);
                         if (rect.Height > bitmapBase.Height)
                         {
                             rect.Height = bitmapBase.Height;
@@ -166,7 +166,7 @@ namespace UdonBoardMaker
 
                         if (bitmapBase.Height != rect.Height)
                         {
-                            rect.Y = (int)((decimal)(bitmapBase.Height - rect.Height) / 2);
+                            rect.Y = (bitmapBase.Height - rect.Height) / 2;
                         }
                     }
 

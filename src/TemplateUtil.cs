@@ -308,7 +308,7 @@ namespace UdonBoardMaker
             }
             finally
             {
-                ((App)(Application.Current)).ClearTemporaryFile();
+                ((App)Application.Current).ClearTemporaryFile();
             }
 
             if (string.IsNullOrEmpty(outFilePath))
@@ -453,7 +453,6 @@ namespace UdonBoardMaker
                     xmlDoc.Load(xmlStream);
                 }
 
-                removeFileNames = new List<string>();
                 switch (tfi.Type)
                 {
                     case TemplateType.TextNote:
