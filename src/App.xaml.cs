@@ -288,7 +288,7 @@ namespace UdonBoardMaker
         }
 
         /// <summary>
-        /// テンポラリフォルダ配下に居るファイル、フォルダの情報をTemporpryFileInfに登録する
+        /// テンポラリフォルダ配下に居るファイル、フォルダの情報をtemporaryFileInfに登録する
         /// </summary>
         /// <param name="dirPath">テンポラリフォルダのパス</param>
         private void MakeTemporaryFileInfoFromTemporaryDir(string dirPath)
@@ -318,7 +318,7 @@ namespace UdonBoardMaker
             List<string> lstNg = new List<string>();
             foreach (string ent in temporaryFileInf)
             {
-                // 削除に失敗したときに備えTemporpryDirNameはリストに残しておく
+                // 削除に失敗したときに備え失敗したパスはリストに残しておく
                 try
                 {
                     if (System.IO.File.Exists(ent) == true)
@@ -333,7 +333,7 @@ namespace UdonBoardMaker
             }
             foreach (string ent in temporaryFileInf)
             {
-                // 削除に失敗したときに備えTemporpryDirNameはリストに残しておく
+                // 削除に失敗したときに備え失敗したパスはリストに残しておく
                 try
                 {
                     if (System.IO.Directory.Exists(ent) == true)

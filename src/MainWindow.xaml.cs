@@ -19,7 +19,7 @@ namespace UdonBoardMaker
 		{
 			InitializeComponent();
 
-			//初期値displayed
+			//初期値表示
 			chkIsShowWindowOnStartUp.IsChecked = ((App)App.Current).IsShowWindowOnStartUp;
 			// Called directly because setting IsChecked to its current value raises no event. This
 			// applies the enable rule, and the IsLoaded guard keeps it from writing back to App.

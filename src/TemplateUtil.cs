@@ -533,7 +533,7 @@ namespace UdonBoardMaker
 
                 if(string.IsNullOrEmpty(oldFileName))
                 {
-                    // すでにImageIdentfierは設定済みなので、画像がなかった＝画像を新規で貼り付けた時
+                    // すでにimageIdentifierは設定済みなので、画像がなかった＝画像を新規で貼り付けた時
                     return;
                 }
 
